@@ -25,6 +25,14 @@ namespace Reg
 
         public const string registryName = "reg_bind_info";
 
+        /// <summary>
+        /// 注册服务器地址: the environment variable REG_SERVER, else the licence server.
+        /// </summary>
+        private static string RegServer
+        {
+            get { return Environment.GetEnvironmentVariable("REG_SERVER") ?? "http://r.regservice.example"; }
+        }
+
 
         public bool OpenServer(int port)
         {
@@ -265,7 +273,7 @@ namespace Reg
             {
                 string data = CryptoTools.DESEnCode("mac=" + m_macAddress);
                 String data2 = "data=" + data;
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://r.regservice.example/getBindInfo.action");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(RegServer + "/getBindInfo.action");
                 request.Method = "post";
                 request.ContentType = "application/x-www-form-urlencoded;charset=UTF-8";
                 Stream stream = request.GetRequestStream();
@@ -368,7 +376,7 @@ namespace Reg
             {
                 string data = CryptoTools.DESEnCode("mac=" + m_macAddress + "&code=" + code);
                 String data2 = "data=" + data;
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://r.regservice.example/bind.action");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(RegServer + "/bind.action");
                 request.Method = "post";
                 request.ContentType = "application/x-www-form-urlencoded;charset=UTF-8";
                 Stream stream = request.GetRequestStream();
