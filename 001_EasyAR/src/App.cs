@@ -1,5 +1,7 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using ICSharpCode.SharpZipLib.Zip;
@@ -66,4 +68,79 @@ public class Item
 	public XYZ scale;
 	public XYZ position;
 	public XYZ rotation;
+}
+//editor units of an item's scale, position and rotation
+[Serializable]
+public class XYZ
+{
+	public double x;
+	public double y;
+	public double z;
+}
+/// <summary>
+/// The stored preference (flags and apps, in Utils.PREFERENCE_FILENAME) and the scenes.
+/// </summary>
+public static class App
+{
+	static Preference _preference;
+
+	public static Preference preference {
+		get {
+			if (_preference == null) {
+				if (IOHelper.IsFileExists (Utils.PREFERENCE_FILENAME)) {
+					_preference = (Preference)IOHelper.DeserializeObject<Preference> (IOHelper.ReadText (Utils.PREFERENCE_FILENAME));
+				}
+				if (_preference == null) {
+					_preference = new Preference ();
+				}
+			}
+			return _preference;
+		}
+	}
+
+	public static GameObject prefabPopupWindowOne {
+		get { return (GameObject)Resources.Load ("Prefabs/PopupWindowOne"); }
+	}
+
+	public static AppData FindApp (string package)
+	{
+		return preference.listApp.Find (app => app.package == package);
+	}
+
+	/// <summary>
+	/// Replaces the stored app of the same package, or appends it, then saves.
+	/// </summary>
+	public static void AddApp (AppData appData)
+	{
+		int index = preference.listApp.FindIndex (app => app.package == appData.package);
+		if (index >= 0) {
+			preference.listApp [index] = appData;
+		} else {
+			preference.listApp.Add (appData);
+		}
+		Save ();
+	}
+
+	public static void SetFingerTips (bool on)
+	{
+		preference.fingerTips = on;
+		Save ();
+	}
+
+	public static void SetIsFirstAR (bool on)
+	{
+		preference.isFirstAR = on;
+		Save ();
+	}
+
+	public static IEnumerator LoadScene (string name)
+	{
+		yield return SceneManager.LoadSceneAsync (name);
+	}
+
+	static void Save ()
+	{
+		IOHelper.CreateDirectory (Utils.PREFERENCE_DIR);
+		IOHelper.WriteText (Utils.PREFERENCE_FILENAME, IOHelper.SerializeObject (preference));
+	}
 }

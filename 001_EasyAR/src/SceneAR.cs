@@ -42,6 +42,7 @@ public class SceneAR : MonoBehaviour
     public static bool isPin;
     public static GameObject pinTarget;
     int rotate = -1;
+    float zoomStep = 1.25f;
     Slider progressBar;
     int average;
     int count;
@@ -530,6 +531,20 @@ public class SceneAR : MonoBehaviour
                 {
                     popupWindow.SetActive(false);
                     App.SetIsFirstAR(false);
+                    break;
+                }
+            // Zoom scales the pinned content's "Objects" child by one step, up or down.
+            case "ButtonZoomIn":
+            case "ButtonZoomOut":
+                {
+                    if (pinTarget != null)
+                    {
+                        Transform objects = pinTarget.transform.Find("Objects");
+                        if (objects != null)
+                        {
+                            objects.localScale = go.name == "ButtonZoomIn" ? objects.localScale * zoomStep : objects.localScale / zoomStep;
+                        }
+                    }
                     break;
                 }
             default: break;
