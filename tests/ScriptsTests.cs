@@ -22,9 +22,15 @@ public abstract class SceneTests
     protected SceneTests()
     {
         SceneManager.LoadScene("Test");
-        typeof(App).GetField("_preference", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        ReloadPreference();
         if (Directory.Exists(Application.persistentDataPath))
             Directory.Delete(Application.persistentDataPath, true);
+    }
+
+    // As at a restart: the preference is read again from its file.
+    protected static void ReloadPreference()
+    {
+        typeof(App).GetField("_preference", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     protected static void Near(Vector3 expected, Vector3 actual)
@@ -169,7 +175,7 @@ public class AppAndUtilsTests : SceneTests
         App.AddApp(new AppData { package = "p", update_at = "2" });
         App.SetFingerTips(false);
         App.SetIsFirstAR(false);
-        typeof(App).GetField("_preference", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        ReloadPreference();
         Assert.Equal("2", App.FindApp("p").update_at);
         Assert.Single(App.preference.listApp);
         Assert.False(App.preference.fingerTips);

@@ -115,7 +115,12 @@ namespace UnityEngine
 
 		public T AddComponent<T> () where T : Component
 		{
-			T c = (T)Activator.CreateInstance (typeof(T), true);
+			return (T)AddComponent (typeof(T));
+		}
+
+		public Component AddComponent (Type componentType)
+		{
+			Component c = (Component)Activator.CreateInstance (componentType, true);
 			Attach (c);
 			Sync ();
 			return c;

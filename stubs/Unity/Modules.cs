@@ -76,6 +76,11 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		public string name;
+
+		public GameObject[] GetRootGameObjects ()
+		{
+			return GameObject.all.Where (g => g.inScene && g.transform.parent == null).ToArray ();
+		}
 	}
 
 	public static class SceneManager
@@ -90,7 +95,7 @@ namespace UnityEngine.SceneManagement
 		/// <summary>Destroys the current scene's objects and records the new scene's name.</summary>
 		public static void LoadScene (string sceneName)
 		{
-			foreach (GameObject go in GameObject.all.Where (g => g.inScene && g.transform.parent == null).ToArray ()) {
+			foreach (GameObject go in active.GetRootGameObjects ()) {
 				Object.Destroy (go);
 			}
 			active.name = sceneName;
