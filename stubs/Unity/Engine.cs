@@ -431,7 +431,7 @@ namespace UnityEngine
 				}
 			}
 			foreach (Component c in GameObject.Live ().Where (c => c is MonoBehaviour)) {
-				if (c.live) {
+				if (c.live && c.started) {
 					c.Call ("Update");
 				}
 			}

@@ -27,7 +27,7 @@ namespace UnityEngine
 				using (WebClient client = new WebClient ()) {
 					return client.DownloadData (url);
 				}
-			} catch (WebException e) {
+			} catch (Exception e) {
 				error = e.Message;
 				return null;
 			}

@@ -37,7 +37,7 @@ namespace UnityEngine
 					height = image.Height;
 				}
 				return true;
-			} catch (ArgumentException) {
+			} catch (Exception) {
 				return false;
 			}
 		}
