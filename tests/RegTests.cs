@@ -143,6 +143,22 @@ public class RegTests : IDisposable
     }
 
     [Fact]
+    public void AClientThatClosesIsDropped()
+    {
+        string endPoint;
+        using (var client = new TcpClient("127.0.0.1", 17979))
+        {
+            endPoint = client.Client.LocalEndPoint.ToString();
+            for (int i = 0; i < 50 && !server.dic_ClientSocket.ContainsKey(endPoint); i++)
+                Thread.Sleep(100);
+            Assert.True(server.dic_ClientSocket.ContainsKey(endPoint));
+        }
+        for (int i = 0; i < 50 && server.dic_ClientSocket.ContainsKey(endPoint); i++)
+            Thread.Sleep(100);
+        Assert.False(server.dic_ClientSocket.ContainsKey(endPoint));
+    }
+
+    [Fact]
     public void GetBufferTakesAndRemovesFromTheQueue()
     {
         var session = new MySession();

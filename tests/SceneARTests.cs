@@ -64,6 +64,7 @@ public class SceneARTests : SceneTests
         Stored("update");
         var app = new AppData { package = "update", update_at = "2", icon = "/files/icon.png" };
         app.pages.Add(new Page { name = "page1", path = "/files/page1.jpg", items = { Text("t1"), new Item { _id = "m1", type = "model", from = Server, zip = "/files/model.zip", url = "/x/model.obj", position = Xyz(0, 0, 0), rotation = Xyz(0, 0, 0), scale = Xyz(1, 1, 1) } } });
+        app.pages[0].items.Add(new Item { _id = "m2", type = "model", zip = "/files/model.zip", url = "/x/model.obj", position = Xyz(0, 0, 0), rotation = Xyz(0, 0, 0), scale = Xyz(1, 1, 1) });
         app.pages.Add(new Page { name = "page2", path = "/files/page2.jpg", items = { new Item { _id = "i1", type = "image", url = "/files/pic.png", position = Xyz(0, 0, 0), rotation = Xyz(0, 0, 0), scale = Xyz(70, 70, 70) } } });
         OnServer(app, "icon.png", "page1.jpg", "page2.jpg", "pic.png");
         using (var zip = new ZipOutputStream(File.Create(Path.Combine(folder, "files", "model.zip"))))
@@ -81,9 +82,9 @@ public class SceneARTests : SceneTests
         Assert.Equal(1f, Find("Canvas").transform.Find("UpdateTips/ProgressBar").GetComponent<UnityEngine.UI.Slider>().value);
         ReloadPreference();
         Assert.Equal("2", App.FindApp("update").update_at);
-        Assert.Equal(new[] { 2, 1 }, Targets().Select(t => t.transform.Find("Objects").childCount));
+        Assert.Equal(new[] { 3, 1 }, Targets().Select(t => t.transform.Find("Objects").childCount));
         Host.Run("see page1");
-        Assert.Equal(3, Targets()[0].GetComponentsInChildren<MeshFilter>(false)[0].mesh.vertices.Length);
+        Assert.Equal(new[] { 3, 3 }, Targets()[0].GetComponentsInChildren<MeshFilter>(false).Select(m => m.mesh.vertices.Length));
     }
 
     [Fact]
@@ -136,9 +137,11 @@ public class SceneARTests : SceneTests
         Host.Run("click Canvas/ControlMenu/ButtonZoomOut");
         Near(Vector3.one, objects.localScale);
 
+        target.transform.position = new Vector3(1, 2, 3);
         Host.Run("click Canvas/ControlMenu/ButtonUnPin");
         Assert.False(target.activeSelf);
         Near(Vector3.zero, objects.localEulerAngles);
+        Near(Vector3.zero, objects.localPosition);
         Assert.NotNull(Find("Canvas/NormalMenu"));
         Host.Run("see page1");
         Assert.True(target.activeSelf);

@@ -39,7 +39,9 @@ public class ItemText : MonoBehaviour
 		textMesh.text = item.content;
 		textMesh.fontSize = item.fontSize; 
 		Color aColor = new Color ();
-		ColorUtility.TryParseHtmlString (item.color, out aColor);
+		if (!ColorUtility.TryParseHtmlString (item.color, out aColor)) {
+			aColor = Color.white;
+		}
 		textMesh.color = aColor;
 		// Units are divided by 50 and x is negated, e.g. position (100, 50, 0) becomes (-2, 1, 0).
 		transform.localPosition = new Vector3 ((float)(-item.position.x) / 50f, (float)item.position.y / 50f, (float)item.position.z / 50f);

@@ -499,7 +499,7 @@ public class SceneAR : MonoBehaviour
                         pinTarget.transform.Find("Objects").GetComponent<HedgehogTeam.EasyTouch.QuickTwist>().enabled = false;
                         pinTarget.transform.Find("Objects").GetComponent<HedgehogTeam.EasyTouch.QuickDrag>().enabled = false;
                         pinTarget.transform.Find("Objects").GetComponent<TwoDragMe>().enabled = false;
-                        pinTarget.transform.Find("Objects").transform.position = Vector3.zero;
+                        pinTarget.transform.Find("Objects").transform.localPosition = Vector3.zero;
                         pinTarget.transform.Find("Objects").transform.localScale = Vector3.one;
                         pinTarget.transform.Find("Objects").transform.localEulerAngles = Vector3.zero;
                     }
@@ -660,8 +660,8 @@ public class SceneAR : MonoBehaviour
                     string file = null;
                     if (item.from.Length > 0)
                     {
-                        // A model downloaded with a "from" prefix is read from inside its unpacked
-                        // folder. The folder is named after the zip without its extension, and the
+                        // A model is read from inside its unpacked folder, with or without a "from"
+                        // prefix. The folder is named after the zip without its extension, and the
                         // file after the url's last segment, for example "a/m.zip" and "x/m.obj"
                         // give "m/m.obj". The zip must contain both a '/' and a '.' for these
                         // substrings to be valid.
@@ -669,7 +669,7 @@ public class SceneAR : MonoBehaviour
                     }
                     else
                     {
-                        file = dir + item.url.Substring(item.url.LastIndexOf('/') + 1);
+                        file = dir + item.zip.Substring(item.zip.LastIndexOf("/") + 1, item.zip.LastIndexOf(".") - item.zip.LastIndexOf("/") - 1) + "/" + item.url.Substring(item.url.LastIndexOf('/') + 1);
                     }
                     GameObject go = GameObject.Instantiate(prefabModelOBJ);
                     releaseQueue.Add(go);

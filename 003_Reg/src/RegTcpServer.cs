@@ -99,9 +99,15 @@ namespace Reg
                     MySession sokConnectionparn = new MySession() { TcpSocket = SocketMy };
                     Thread thr = new Thread(new ParameterizedThreadStart(ReceiveData));
                     thr.IsBackground = true;
+                    lock (dic_ClientSocket)
+                    {
+                        dic_ClientSocket.Add(IpHort, sokConnectionparn);
+                    }
+                    lock (dic_ClientThread)
+                    {
+                        dic_ClientThread.Add(IpHort, thr);
+                    }
                     thr.Start(sokConnectionparn);
-                    dic_ClientThread.Add(IpHort, thr);
-                    dic_ClientSocket.Add(IpHort, sokConnectionparn);
                 }
                 catch
                 {
@@ -116,6 +122,7 @@ namespace Reg
 
             MySession myCSocket = sokConnectionparn as MySession;
             Socket sokClient = myCSocket.TcpSocket;//断开用
+            String IpHortc = sokClient.RemoteEndPoint.ToString();
             var isR = true;
             while (isR)
             {
@@ -129,13 +136,23 @@ namespace Reg
                     }
                     catch
                     {
+                        icount = 0;
+                    }
+                    if (icount == 0)
+                    {
                         isR = false;
-                        String IpHortc = sokClient.RemoteEndPoint.ToString();
-                        dic_ClientSocket.Remove(IpHortc);
-                        dic_ClientThread[IpHortc].Abort();
-                        dic_ClientThread.Remove(IpHortc);
+                        lock (dic_ClientSocket)
+                        {
+                            dic_ClientSocket.Remove(IpHortc);
+                        }
+                        lock (dic_ClientThread)
+                        {
+                            dic_ClientThread.Remove(IpHortc);
+                        }
+                        sokClient.Close();
                         myCSocket = null;
                         sokClient = null;
+                        Thread.CurrentThread.Abort();
                         break;
                     }
 
@@ -179,7 +196,12 @@ namespace Reg
 
             MySession m = new MySession();
 
-            if (dic_ClientSocket.TryGetValue(_endPoint, out m))
+            bool found;
+            lock (dic_ClientSocket)
+            {
+                found = dic_ClientSocket.TryGetValue(_endPoint, out m);
+            }
+            if (found)
             {
                 m.Send(_buf);
                 return true;
