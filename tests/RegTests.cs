@@ -54,6 +54,13 @@ public class RegTests : IDisposable
         }
     }
 
+    // Read under the server's own lock, as its threads change the sessions.
+    static bool HasSession(RegTcpServer s, string endPoint)
+    {
+        lock (s.dic_ClientSocket)
+            return s.dic_ClientSocket.ContainsKey(endPoint);
+    }
+
     // Started as the README starts it: under a copy of the runtime named Reg, so that Mono names
     // both instances Reg.
     static Process StartReg(string runtime)
@@ -130,7 +137,7 @@ public class RegTests : IDisposable
         using (var client = new TcpClient("127.0.0.1", 17980))
         {
             string endPoint = client.Client.LocalEndPoint.ToString();
-            for (int i = 0; i < 50 && !own.dic_ClientSocket.ContainsKey(endPoint); i++)
+            for (int i = 0; i < 50 && !HasSession(own, endPoint); i++)
                 Thread.Sleep(100);
             Assert.True(own.SendData(endPoint, Encoding.UTF8.GetBytes("hello")));
             Assert.False(own.SendData("127.0.0.1:1", new byte[1]));
@@ -149,13 +156,13 @@ public class RegTests : IDisposable
         using (var client = new TcpClient("127.0.0.1", 17979))
         {
             endPoint = client.Client.LocalEndPoint.ToString();
-            for (int i = 0; i < 50 && !server.dic_ClientSocket.ContainsKey(endPoint); i++)
+            for (int i = 0; i < 50 && !HasSession(server, endPoint); i++)
                 Thread.Sleep(100);
-            Assert.True(server.dic_ClientSocket.ContainsKey(endPoint));
+            Assert.True(HasSession(server, endPoint));
         }
-        for (int i = 0; i < 50 && server.dic_ClientSocket.ContainsKey(endPoint); i++)
+        for (int i = 0; i < 50 && HasSession(server, endPoint); i++)
             Thread.Sleep(100);
-        Assert.False(server.dic_ClientSocket.ContainsKey(endPoint));
+        Assert.False(HasSession(server, endPoint));
     }
 
     [Fact]
