@@ -540,10 +540,7 @@ public class SceneAR : MonoBehaviour
                     if (pinTarget != null)
                     {
                         Transform objects = pinTarget.transform.Find("Objects");
-                        if (objects != null)
-                        {
-                            objects.localScale = go.name == "ButtonZoomIn" ? objects.localScale * zoomStep : objects.localScale / zoomStep;
-                        }
+                        objects.localScale = go.name == "ButtonZoomIn" ? objects.localScale * zoomStep : objects.localScale / zoomStep;
                     }
                     break;
                 }
@@ -657,20 +654,12 @@ public class SceneAR : MonoBehaviour
                 //MODEL OBJ
                 else if (item.type == "model")
                 {
-                    string file = null;
-                    if (item.from.Length > 0)
-                    {
-                        // A model is read from inside its unpacked folder, with or without a "from"
-                        // prefix. The folder is named after the zip without its extension, and the
-                        // file after the url's last segment, for example "a/m.zip" and "x/m.obj"
-                        // give "m/m.obj". The zip must contain both a '/' and a '.' for these
-                        // substrings to be valid.
-                        file = dir + item.zip.Substring(item.zip.LastIndexOf("/") + 1, item.zip.LastIndexOf(".") - item.zip.LastIndexOf("/") - 1) + "/" + item.url.Substring(item.url.LastIndexOf('/') + 1);
-                    }
-                    else
-                    {
-                        file = dir + item.zip.Substring(item.zip.LastIndexOf("/") + 1, item.zip.LastIndexOf(".") - item.zip.LastIndexOf("/") - 1) + "/" + item.url.Substring(item.url.LastIndexOf('/') + 1);
-                    }
+                    // A model is read from inside its unpacked folder, with or without a "from"
+                    // prefix. The folder is named after the zip without its extension, and the
+                    // file after the url's last segment, for example "a/m.zip" and "x/m.obj"
+                    // give "m/m.obj". The zip must contain both a '/' and a '.' for these
+                    // substrings to be valid.
+                    string file = dir + item.zip.Substring(item.zip.LastIndexOf("/") + 1, item.zip.LastIndexOf(".") - item.zip.LastIndexOf("/") - 1) + "/" + item.url.Substring(item.url.LastIndexOf('/') + 1);
                     GameObject go = GameObject.Instantiate(prefabModelOBJ);
                     releaseQueue.Add(go);
                     ItemModelOBJ model = go.transform.GetComponent<ItemModelOBJ>();
