@@ -20,8 +20,7 @@ namespace Reg
         public string GetIp()
         {
             IPEndPoint ip =(IPEndPoint)TcpSocket.RemoteEndPoint;
-            string add = ip.Address.ToString();
-            return add;
+            return ip.Address.ToString();
         }
 
         public void Close()

@@ -52,9 +52,9 @@ namespace Reg
                     return false;
                 }
                 ServerSocket.Listen(100);
-                Thread td = new Thread(ListenConnecting);
-                td.IsBackground = true;
-                td.Start();
+                Thread listenThread = new Thread(ListenConnecting);
+                listenThread.IsBackground = true;
+                listenThread.Start();
                 return true;
             }
             catch
@@ -94,20 +94,20 @@ namespace Reg
             {
                 try
                 {
-                    Socket SocketMy = ServerSocket.Accept();
-                    String IpHort = SocketMy.RemoteEndPoint.ToString();
-                    MySession sokConnectionparn = new MySession() { TcpSocket = SocketMy };
-                    Thread thr = new Thread(new ParameterizedThreadStart(ReceiveData));
-                    thr.IsBackground = true;
+                    Socket clientSocket = ServerSocket.Accept();
+                    String endPoint = clientSocket.RemoteEndPoint.ToString();
+                    MySession session = new MySession() { TcpSocket = clientSocket };
+                    Thread receiveThread = new Thread(new ParameterizedThreadStart(ReceiveData));
+                    receiveThread.IsBackground = true;
                     lock (dic_ClientSocket)
                     {
-                        dic_ClientSocket.Add(IpHort, sokConnectionparn);
+                        dic_ClientSocket.Add(endPoint, session);
                     }
                     lock (dic_ClientThread)
                     {
-                        dic_ClientThread.Add(IpHort, thr);
+                        dic_ClientThread.Add(endPoint, receiveThread);
                     }
-                    thr.Start(sokConnectionparn);
+                    receiveThread.Start(session);
                 }
                 catch
                 {
@@ -117,68 +117,68 @@ namespace Reg
             }
         }
 
-        private void ReceiveData(object sokConnectionparn)
+        private void ReceiveData(object state)
         {
 
-            MySession myCSocket = sokConnectionparn as MySession;
-            Socket sokClient = myCSocket.TcpSocket;//断开用
-            String IpHortc = sokClient.RemoteEndPoint.ToString();
-            var isR = true;
-            while (isR)
+            MySession session = state as MySession;
+            Socket clientSocket = session.TcpSocket;//断开用
+            String endPoint = clientSocket.RemoteEndPoint.ToString();
+            var isReceiving = true;
+            while (isReceiving)
             {
                 try
                 {
                     byte[] buffer = new byte[1024];
-                    int icount = -1;
+                    int count = -1;
                     try
                     {
-                        icount = sokClient.Receive(buffer);
+                        count = clientSocket.Receive(buffer);
                     }
                     catch
                     {
-                        icount = 0;
+                        count = 0;
                     }
-                    if (icount == 0)
+                    if (count == 0)
                     {
-                        isR = false;
+                        isReceiving = false;
                         lock (dic_ClientSocket)
                         {
-                            dic_ClientSocket.Remove(IpHortc);
+                            dic_ClientSocket.Remove(endPoint);
                         }
                         lock (dic_ClientThread)
                         {
-                            dic_ClientThread.Remove(IpHortc);
+                            dic_ClientThread.Remove(endPoint);
                         }
-                        sokClient.Close();
-                        myCSocket = null;
-                        sokClient = null;
+                        clientSocket.Close();
+                        session = null;
+                        clientSocket = null;
                         Thread.CurrentThread.Abort();
                         break;
                     }
 
-                    byte[] bufferbk = new byte[icount];
-                    Array.Copy(buffer, bufferbk, icount);
+                    byte[] data = new byte[count];
+                    Array.Copy(buffer, data, count);
 
-                    lock (myCSocket.m_Buffer)
+                    lock (session.m_Buffer)
                     {
-                        myCSocket.AddQueue(bufferbk);
-                        if (icount > 0)
+                        session.AddQueue(data);
+                        if (count > 0)
                         {
 
-                            string str = System.Text.Encoding.Default.GetString(bufferbk);
+                            string str = System.Text.Encoding.Default.GetString(data);
 
                             if (str == "IsReg")
                             {
 
-                                string regInfo2 = GetBindInfo();
+                                string bindInfo = GetBindInfo();
 
-                                myCSocket.Send(System.Text.Encoding.UTF8.GetBytes(regInfo2));
+                                session.Send(System.Text.Encoding.UTF8.GetBytes(bindInfo));
                             }
                             else if (str.StartsWith("RegCode="))
                             {
                                 str = str.Replace("RegCode=", "");
-                                string rr = Register(str);
-                                myCSocket.Send(Encoding.UTF8.GetBytes(rr));
+                                string reply = Register(str);
+                                session.Send(Encoding.UTF8.GetBytes(reply));
                             }
                         }
                     }
@@ -194,16 +194,16 @@ namespace Reg
         public bool SendData(String _endPoint, byte[] _buf)
         {
 
-            MySession m = new MySession();
+            MySession session;
 
             bool found;
             lock (dic_ClientSocket)
             {
-                found = dic_ClientSocket.TryGetValue(_endPoint, out m);
+                found = dic_ClientSocket.TryGetValue(_endPoint, out session);
             }
             if (found)
             {
-                m.Send(_buf);
+                session.Send(_buf);
                 return true;
             }
             else
@@ -273,8 +273,8 @@ namespace Reg
                     return regInfoJson;
                 }
                 regInfoJson = getServerBindInfo();
-                Result result2 = JsonConvert.DeserializeObject<Result>(regInfoJson);
-                if (result2.Code == "001")
+                Result serverResult = JsonConvert.DeserializeObject<Result>(regInfoJson);
+                if (serverResult.Code == "001")
                 {
                    setRegInfo(regInfoJson);
                 }
@@ -294,19 +294,18 @@ namespace Reg
             try
             {
                 string data = CryptoTools.DESEnCode("mac=" + m_macAddress);
-                String data2 = "data=" + data;
+                String postData = "data=" + data;
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(RegServer + "/getBindInfo.action");
                 request.Method = "post";
                 request.ContentType = "application/x-www-form-urlencoded;charset=UTF-8";
                 Stream stream = request.GetRequestStream();
                 using (StreamWriter writer = new StreamWriter(stream))
                 {
-                    writer.Write(data2);
+                    writer.Write(postData);
                     writer.Flush();
                 }
                 var response = (HttpWebResponse)request.GetResponse();
-                var responseString = GetResponseString(response);
-                return responseString;
+                return GetResponseString(response);
             }
             catch
             {
@@ -322,7 +321,7 @@ namespace Reg
         {
             RegistryKey machine = null;
             RegistryKey software = null;
-            RegistryKey man = null;
+            RegistryKey bindKey = null;
 
             try
             {
@@ -336,8 +335,8 @@ namespace Reg
             }
             try
             {
-                man = software.CreateSubKey(registryName);
-                String s = (string)man.GetValue(registryName);
+                bindKey = software.CreateSubKey(registryName);
+                String s = (string)bindKey.GetValue(registryName);
                 return CryptoTools.DESDeCode(s);
             }
             catch
@@ -345,7 +344,7 @@ namespace Reg
             }
             finally
             {
-                man.Close();
+                bindKey.Close();
                 software.Close();
                 machine.Close();
             }
@@ -355,7 +354,7 @@ namespace Reg
         {
             RegistryKey machine = null;
             RegistryKey software = null;
-            RegistryKey man = null;
+            RegistryKey bindKey = null;
 
             try
             {
@@ -370,15 +369,15 @@ namespace Reg
             try
             {
 
-                man = software.CreateSubKey(registryName);
-                man.SetValue(registryName, CryptoTools.DESEnCode(regInfoJson));
+                bindKey = software.CreateSubKey(registryName);
+                bindKey.SetValue(registryName, CryptoTools.DESEnCode(regInfoJson));
             }
             catch
             {
             }
             finally
             {
-                man.Close();
+                bindKey.Close();
                 software.Close();
                 machine.Close();
             }
@@ -397,14 +396,14 @@ namespace Reg
             try
             {
                 string data = CryptoTools.DESEnCode("mac=" + m_macAddress + "&code=" + code);
-                String data2 = "data=" + data;
+                String postData = "data=" + data;
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(RegServer + "/bind.action");
                 request.Method = "post";
                 request.ContentType = "application/x-www-form-urlencoded;charset=UTF-8";
                 Stream stream = request.GetRequestStream();
                 using (StreamWriter writer = new StreamWriter(stream))
                 {
-                    writer.Write(data2);
+                    writer.Write(postData);
                     writer.Flush();
                 }
                 var response = (HttpWebResponse)request.GetResponse();
