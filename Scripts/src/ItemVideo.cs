@@ -47,15 +47,15 @@ public class ItemVideo : MonoBehaviour
 			markerHeight = 1f;
 			markerWidth = 1f;
 		}
-		float bili = 1f;
+		float videoScale = 1f;
 		//if we have a portrait image, we need to scale it
 		if (markerHeight > markerWidth) {
-			bili = (float)(item.scale.x * 40d) / (50f * markerWidth / markerHeight);
+			videoScale = (float)(item.scale.x * 40d) / (50f * markerWidth / markerHeight);
 		} else {
-			bili = (float)(item.scale.x * 40d) / 50f;
+			videoScale = (float)(item.scale.x * 40d) / 50f;
 		}
 			
-		videoPlayer.VideoScaleFactorBase = 0.1f * bili;
+		videoPlayer.VideoScaleFactorBase = 0.1f * videoScale;
 		videoPlayer.transform.localPosition = new Vector3 ((float)item.position.x / 50f, (float)item.position.y / 50f, -(float)item.position.z / 50f);
 		Vector3 rotation = Utils.ConvertThreejsEulerToUnity (new Vector3 ((float)(-item.rotation.x), (float)item.rotation.y, (float)(-item.rotation.z)));
 		videoPlayer.transform.localEulerAngles = rotation;

@@ -29,7 +29,7 @@ public class SceneAR : MonoBehaviour
     //type: button
     GameObject prefabButton;
     //app
-    GameObject imageTracker1;
+    GameObject imageTracker;
     GameObject canvas;
     GameObject normalMenu;
     GameObject controlMenu;
@@ -117,8 +117,7 @@ public class SceneAR : MonoBehaviour
     }
     IEnumerator CheckUpdate()
     {
-        string url = null;
-        url = string.Format(Utils.API_SERVER + "/checkAppByPackage?package={0}", package);
+        string url = string.Format(Utils.API_SERVER + "/checkAppByPackage?package={0}", package);
         using (UnityWebRequest www = UnityWebRequest.Get(url))
         {
             yield return www.Send();
@@ -415,7 +414,7 @@ public class SceneAR : MonoBehaviour
     void initUI()
     {
         canvas = GameObject.Find("Canvas");
-        imageTracker1 = GameObject.Find("AR/ImageTracker");
+        imageTracker = GameObject.Find("AR/ImageTracker");
         normalMenu = canvas.transform.Find("NormalMenu").gameObject;
         controlMenu = canvas.transform.Find("ControlMenu").gameObject;
         Scanning = canvas.transform.Find("Scanning").gameObject;
@@ -438,7 +437,7 @@ public class SceneAR : MonoBehaviour
         UIEventListener.Get(controlMenu.transform.Find("ButtonRight").gameObject).onDown = OnButtonDown;
         UIEventListener.Get(controlMenu.transform.Find("ButtonLeft").gameObject).onUp = OnButtonUp;
         UIEventListener.Get(controlMenu.transform.Find("ButtonRight").gameObject).onUp = OnButtonUp;
-        SetNoramlMenu(true);
+        SetNormalMenu(true);
         ShowTips(false);
         // The hint about the help button appears only until the user confirms it once.
         if (App.preference.isFirstAR)
@@ -483,8 +482,8 @@ public class SceneAR : MonoBehaviour
                     // Pinning stops tracking so that the last found target stays in view.
                     // pinTarget is cleared here and is expected to be set elsewhere when content
                     // is pinned.
-                    imageTracker1.GetComponent<EasyAR.ImageTrackerBehaviour>().StopTrack();
-                    SetNoramlMenu(false);
+                    imageTracker.GetComponent<EasyAR.ImageTrackerBehaviour>().StopTrack();
+                    SetNormalMenu(false);
                     break;
                 }
             case "ButtonUnPin":
@@ -505,8 +504,8 @@ public class SceneAR : MonoBehaviour
                     }
                     ShowTips(true);
                     isPin = false;
-                    imageTracker1.GetComponent<EasyAR.ImageTrackerBehaviour>().StartTrack();
-                    SetNoramlMenu(true);
+                    imageTracker.GetComponent<EasyAR.ImageTrackerBehaviour>().StartTrack();
+                    SetNormalMenu(true);
                     break;
                 }
             case "ButtonCapture":
@@ -581,7 +580,7 @@ public class SceneAR : MonoBehaviour
         }
 
     }
-    void SetNoramlMenu(bool on)
+    void SetNormalMenu(bool on)
     {
         if (on == true)
         {
@@ -623,7 +622,7 @@ public class SceneAR : MonoBehaviour
             imageTargetBehaviour.Path = dir + name;
             imageTargetBehaviour.Name = page.name;
             imageTargetBehaviour.Storage = EasyAR.StorageType.App;
-            imageTargetBehaviour.Bind(imageTracker1.GetComponent<EasyAR.ImageTrackerBehaviour>());
+            imageTargetBehaviour.Bind(imageTracker.GetComponent<EasyAR.ImageTrackerBehaviour>());
             // Each item is parented under the target's "Objects" child, which is the transform the
             // pin, unpin and rotate code moves.
             for (int k = 0; k < page.items.Count; k++)
@@ -808,9 +807,9 @@ public class SceneAR : MonoBehaviour
     /// Only the menu that is currently active, as tracked by isNormalMenu, is hidden or shown
     /// again.
     /// </summary>
-    void HideMenu(bool yes)
+    void HideMenu(bool hide)
     {
-        if (yes == true)
+        if (hide == true)
         {
             if (isNormalMenu == true)
             {
@@ -833,7 +832,7 @@ public class SceneAR : MonoBehaviour
             }
         }
     }
-    void showPopupWindow(string t, string c)
+    void showPopupWindow(string titleText, string contentText)
     {
         popupWindow = GameObject.Instantiate(App.prefabPopupWindowOne);
         GameObject title = popupWindow.transform.Find("Title").gameObject;
@@ -843,8 +842,8 @@ public class SceneAR : MonoBehaviour
         // Only the right button is wired; the left one is hidden, so the popup has a single
         // confirm action.
         UIEventListener.Get(btnRight).onClick = OnButtonClick;
-        title.GetComponent<Text>().text = t;
-        content.GetComponent<Text>().text = c;
+        title.GetComponent<Text>().text = titleText;
+        content.GetComponent<Text>().text = contentText;
         btnRight.transform.Find("Text").GetComponent<Text>().text = "我知道了";
         btnLeft.SetActive(false);
         popupWindow.transform.SetParent(canvas.transform);

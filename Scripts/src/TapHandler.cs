@@ -14,7 +14,7 @@ public class TapHandler : MonoBehaviour
 	}
 	public void TapMe (HedgehogTeam.EasyTouch.Gesture gesture)
 	{
-		Ray ray = Camera.main.ScreenPointToRay (( Vector3)gesture.position);
+		Ray ray = Camera.main.ScreenPointToRay (gesture.position);
 		// Takes every hit up to 1000 units, not just the nearest, so each ImageButton on the ray
 		// is tapped.
 		RaycastHit[] hitList = Physics.RaycastAll (ray, 1000);
